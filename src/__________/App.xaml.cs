@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Моя_ячейка
+{
+    public partial class App : Application
+    {
+    }
+}
