@@ -1,10 +1,11 @@
+using System.Net.Http;
 using System.Net.NetworkInformation;
 
 namespace Master_LORVAREL.Tools;
 
 internal class NetworkTools
 {
-    private static string testInternetHostName = "ya.ru";
+    public static string testInternetHostName = "ya.ru";
 
     /// <summary>
     /// Returns the body as text. On any failure (bad URL, non-success status, or no answer within
