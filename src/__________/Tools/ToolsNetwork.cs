@@ -204,12 +204,13 @@ namespace Моя_ячейка.Tools
         }
 
         /// <summary>
-        /// This is the client CheckTimeAsync actually uses. It queries the public NTP pool with a
-        /// single 48-byte request and waits at most 5 seconds for a reply.
+        /// This is the client CheckTimeAsync actually uses. It queries NtpServer (the public NTP
+        /// pool unless set otherwise) with a single 48-byte request and waits at most 5 seconds
+        /// for a reply.
         /// </summary>
         public static class NtpClient
         {
-            private const string NtpServer = "pool.ntp.org";
+            public static string NtpServer = "pool.ntp.org";
             private const int NtpPort = 123;
             private const int TimeoutMilliseconds = 5000;
 
