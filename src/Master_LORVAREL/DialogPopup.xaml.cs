@@ -27,8 +27,8 @@ namespace Master_LORVAREL
         /// </summary>
         private void button_closeDialog_Click(object sender, RoutedEventArgs e)
         {
-            // The corner X reports true, like OK, so callers treat closing as confirming.
-            DialogResult = true;
+            // The corner X reports false, like Отмена: closing the dialog is not confirming it.
+            DialogResult = false;
             Close();
         }
 
