@@ -64,21 +64,25 @@ public class TcpClientWrapper
         catch (SocketException ex)
         {
             lastException = ex;
+            _client?.Close();
             return (false, $"Ошибка подключения: {ex.Message}");
         }
         catch (OperationCanceledException ex)
         {
             lastException = ex;
+            _client?.Close();
             return (false, $"Операция подключения была отменена: {ex.Message}");
         }
         catch (TimeoutException ex)
         {
             lastException = ex;
+            _client?.Close();
             return (false, $"Тайм-аут подключения: {ex.Message}");
         }
         catch (Exception ex)
         {
             lastException = ex;
+            _client?.Close();
             return (false, $"Неизвестная ошибка: {ex.Message}");
         }
     }
