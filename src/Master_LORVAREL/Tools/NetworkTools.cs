@@ -29,13 +29,12 @@ internal class NetworkTools
 
     public static bool testInternet()
     {
-        var pingSender = testInternetHostName;
         using (var ping = new Ping())
         {
             try
             {
                 // The 150 ms timeout means a slower reply counts as no internet.
-                var reply = ping.Send(pingSender, 150);
+                var reply = ping.Send(testInternetHostName, 150);
                 if (reply.Status == IPStatus.Success) return true;
                 return false;
             }
@@ -52,12 +51,11 @@ internal class NetworkTools
     /// </summary>
     public static long testInternet(string ip)
     {
-        var pingSender = ip;
         using (var ping = new Ping())
         {
             try
             {
-                var reply = ping.Send(pingSender, 150);
+                var reply = ping.Send(ip, 150);
                 if (reply.Status == IPStatus.Success) return reply.RoundtripTime;
                 return -1;
             }

@@ -21,9 +21,7 @@ namespace Моя_ячейка.Tools
         {
             try
             {
-                using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(2)); // Устанавливаем таймаут на 2 секунды
-                // The token from cts is not passed to this call, so the 2-second limit does not
-                // bound it. The wait is bounded only by the client's own 5-second timeout.
+                // The wait is bounded by the client's own 5-second timeout.
                 var networkTime = await NtpClient.GetNetworkTimeAsync();
                 var localTime = DateTime.UtcNow;
                 // This is an absolute drift in seconds, so a clock 90 s ahead and one 90 s behind
@@ -191,7 +189,6 @@ namespace Моя_ячейка.Tools
                 try
                 {
                     var reply = ping.Send(host, timeout);
-                    var s = reply.Status;
                     return (reply,"");
                 }
                 catch (Exception ex)
