@@ -14,7 +14,7 @@ namespace Master_LORVAREL.Tools
         /// <summary>
         /// Directory prefix joined directly to "log.txt", so it needs a trailing separator.
         /// </summary>
-        public static string pathToLogFile = $"";
+        public static string pathToLogFile = "";
 
         
         /// <summary>
@@ -29,8 +29,8 @@ namespace Master_LORVAREL.Tools
             {
                 // Entry format: ISO 8601 round-trip timestamp, tab, [chapter], tab, data, newline.
                 // Write errors are swallowed so the mutex is still released.
-                File.AppendAllText(pathToLogFile + "log.txt", string.Join("",
-                    [DateTime.Now.ToString("o") + "\t[" + chapter + "]\t" + data + "\n"]));
+                File.AppendAllText(pathToLogFile + "log.txt",
+                    DateTime.Now.ToString("o") + "\t[" + chapter + "]\t" + data + "\n");
             }
             catch
             {
