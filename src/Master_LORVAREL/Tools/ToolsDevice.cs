@@ -78,7 +78,7 @@ namespace Master_LORVAREL.Tools
 
             // Добавляем DeviceID текущего устройства в список.
             // Если DeviceID дубликатен, добавлять не будем.
-            PrintDeviceStatus(devInst, ref listString);
+            AddDeviceId(devInst, ref listString);
 
             // Ищем дочернее устройство
             if (CM_Get_Child(out uint childDevInst, devInst, 0) == CR.SUCCESS)
@@ -88,15 +88,15 @@ namespace Master_LORVAREL.Tools
 
             // Ищем соседнее устройство
             uint siblingDevInst;
-            uint parentDevInst = devInst; // Запоминаем текущее устройство
-            while (CM_Get_Sibling(out siblingDevInst, parentDevInst, 0) == CR.SUCCESS)
+            uint currentDevInst = devInst; // Запоминаем текущее устройство
+            while (CM_Get_Sibling(out siblingDevInst, currentDevInst, 0) == CR.SUCCESS)
             {
-                parentDevInst = siblingDevInst; // Переходим к следующему соседнему устройству
+                currentDevInst = siblingDevInst; // Переходим к следующему соседнему устройству
                 EnumerateDevicesRecursive(siblingDevInst, ref listString);
             }
         }
         
-        private static void PrintDeviceStatus(uint devInst, ref List<string> listString)
+        private static void AddDeviceId(uint devInst, ref List<string> listString)
         {
             var sb = new StringBuilder(MAX_DEVICE_ID_LEN);
             var cr = CM_Get_Device_ID(devInst, sb, MAX_DEVICE_ID_LEN, 0);
