@@ -65,9 +65,9 @@ public class NetworkTests
             BinaryPrimitives.WriteUInt32BigEndian(answer.AsSpan(40), (uint)serverTime.TotalSeconds);
             await server.SendAsync(answer, request.RemoteEndPoint);
 
-            var (result, secRad) = await check;
+            var (result, timeDifferenceSeconds) = await check;
             Assert.True(result);
-            Assert.InRange(secRad, 119, 121);
+            Assert.InRange(timeDifferenceSeconds, 119, 121);
         }
 
         Assert.Equal((false, 0), await ToolsNetwork.CheckTimeAsync());

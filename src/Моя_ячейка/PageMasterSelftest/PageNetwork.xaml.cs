@@ -21,9 +21,9 @@ namespace Моя_ячейка.PageMasterSelftest
             textBlock_result.Text = await Task.Run(async () =>
             {
                 var internet = NetworkTools.testInternet() ? "Интернет доступен." : "Интернет недоступен.";
-                var (result, secRad) = await ToolsNetwork.CheckTimeAsync();
+                var (result, timeDifferenceSeconds) = await ToolsNetwork.CheckTimeAsync();
                 var time = !result ? "Не удалось получить сетевое время."
-                    : secRad > ToolsNetwork.TimeDifferenceThresholdSeconds ? $"Часы компьютера расходятся с сетевым временем на {secRad} с."
+                    : timeDifferenceSeconds > ToolsNetwork.TimeDifferenceThresholdSeconds ? $"Часы компьютера расходятся с сетевым временем на {timeDifferenceSeconds} с."
                     : "Часы компьютера идут верно.";
                 return internet + "\n" + time;
             });

@@ -10,14 +10,14 @@ namespace Моя_ячейка.Tools
     public class ToolsNetwork
     {
         /// <summary>
-        /// Callers compare the SecRad value from CheckTimeAsync against this threshold.
+        /// Callers compare the timeDifferenceSeconds value from CheckTimeAsync against this threshold.
         /// </summary>
         public const int TimeDifferenceThresholdSeconds = 60; // Порог в секундах
 
         // NTP сервер
         private const string NtpServer = "time.windows.com";
 
-        public static async Task<(bool result, int SecRad)> CheckTimeAsync()
+        public static async Task<(bool result, int timeDifferenceSeconds)> CheckTimeAsync()
         {
             try
             {
